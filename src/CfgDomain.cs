@@ -21,7 +21,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 			_info = domainInfo;
 			_cfgHelper = new Cfg();
 			_types = null;
-			Url = string.Format("{0}/{1}",ControllerUrl,domainInfo.ConfigUrl);
+			Url = string.Format("{0}{1}",ControllerUrl,domainInfo.ConfigUrl);
 		}
 
 		#region Public members

@@ -49,7 +49,6 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 				oBrowser.GetChildren(listUrl, out childList);
 				
 				ArrayList retValues = new ArrayList();
-				string lastVal = string.Empty;
 				// "NAME" takes the child's own name rather than reading an attribute, saving one
 				// Get per child.
 				bool isName = (subUrl.ToUpper() == "NAME");
@@ -64,9 +63,6 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 						else
 							cmdHelper.Get(string.Format("{0}/{1}/{2}", listUrl, childList[n].Name, subUrl), "Value", String.Empty, out val);
 
-						// Values that fail the filter still fall through below and are added
-						// unless equal to the previous rejected value, so the filter only removes
-						// consecutive repeats.
 						if(val != String.Empty)
 						{
 							if (_filter == null || _filter.CheckFilter(val, cmdHelper))
@@ -88,17 +84,8 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 								}
 								else
 									retValues.Add(new CfgValueInfo(val));
-								// Skips the fall-through add so an accepted value is not listed
-								// twice.
-								continue;
 							}
 						}
-						if(!string.IsNullOrEmpty(val) && lastVal != val)
-						{
-							lastVal = val;
-							retValues.Add(new CfgValueInfo(val));
-						}
-							
 					}
 					catch(GeneralException e)
 					{

@@ -108,9 +108,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 			try
 			{
 				CfgValueInfo returninfo = new CfgValueInfo();
-				// The parent ID is taken before _value is read, so it is always null, not the
-				// value text.
-				returninfo._resourceID = new ResourceID(fileName, reader.GetAttribute("resourceID"), returninfo._value);
+				string resourceID = reader.GetAttribute("resourceID");
 
 				// Check for visibility (should be hided or not).
 				string userVisibility = reader.GetAttribute("userVisibility");
@@ -118,6 +116,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 
 				// Read the real data in one chunk.
 				returninfo._value = reader.ReadString();
+				returninfo._resourceID = new ResourceID(fileName, resourceID, returninfo._value);
 				return returninfo;
 			}
 			catch(Exception e)

@@ -273,17 +273,21 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
                 string name = string.Empty;
                 foreach (RobObjectInfo item in list)
                 {
+                    string itemVal;
                     try
                     {
-                        cmdHelper.Get(item.Url + "/" + _paramList, "Value", String.Empty, out name);
+                        cmdHelper.Get(item.Url + "/" + _paramList, "Value", String.Empty, out itemVal);
                     }
                     catch (GeneralException)
                     {
                         // Any unreadable item fails the whole lookup.
                         return false;
                     }
-                    if (name == foundVal)
+                    if (itemVal == foundVal)
+                    {
+                        name = itemVal;
                         break;
+                    }
                 }
 
                 //Check the base filter
