@@ -8,14 +8,12 @@ namespace DRAVEVIO.Robotics.Dcl
 {
 	internal enum ConnectionStatus
 	{
-		Disconnected,
 		Connected
 	}
 
 	[Flags]
 	internal enum MastershipType
 	{
-		None = 0,
 		Rapid = 1
 	}
 

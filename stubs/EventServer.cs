@@ -7,18 +7,10 @@ namespace DRAVEVIO.Robotics.Dcl
 	internal delegate void EventServerHandler(EventServerMsg msg);
 
 	/// <summary>
-	/// The message a subscriber gets: the url and attribute that changed.
+	/// The message a subscriber gets; the subscribers read nothing from it.
 	/// </summary>
 	internal class EventServerMsg
 	{
-		public EventServerMsg(string url, string attribute)
-		{
-			Url = url;
-			Attribute = attribute;
-		}
-
-		public string Url { get; private set; }
-		public string Attribute { get; private set; }
 	}
 
 	/// <summary>
@@ -26,13 +18,11 @@ namespace DRAVEVIO.Robotics.Dcl
 	/// </summary>
 	internal class DataSubscription
 	{
-		internal string _url;
 		internal string _attribute;
 		internal EventServerHandler _handler;
 
 		public DataSubscription(string url, string attribute, string parameter, bool polled, EventServerHandler handler, uint interval)
 		{
-			_url = url;
 			_attribute = attribute;
 			_handler = handler;
 		}
@@ -75,7 +65,7 @@ namespace DRAVEVIO.Robotics.Dcl
 			}
 			foreach (DataSubscription s in subscribers)
 			{
-				s._handler(new EventServerMsg(s._url, attribute));
+				s._handler(new EventServerMsg());
 			}
 		}
 	}
