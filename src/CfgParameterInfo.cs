@@ -325,6 +325,11 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 				}
 
 				values = new ArrayList();
+				// If the StartElement was written with a "/>" only there will be not data in this element.
+				if (reader.IsEmptyElement)
+				{
+					return;
+				}
 				// For each information element in this element.
 				while (reader.Read())
 				{

@@ -59,6 +59,10 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg.Tests
 					"DefaultValue Float WriteEnabled None",
 					"FilterTime Int ReadOnly None"
 				}, signal.Parameters.Select(p => string.Join(" ", p.Name, p.ValueType, p.ModifyOptions, p.ValueSupport)));
+				using (CfgType module = new CfgType(Ctrl.Type(cfg, CfgDomainType.SYS, "MODULE")))
+				{
+					Assert.Equal(new[] { "Name None", "File Open", "Task Fixed" }, module.Parameters.Select(p => p.Name + " " + p.ValueSupport));
+				}
 			}
 		}
 
