@@ -2070,8 +2070,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 			}
 			catch (GeneralException e)
 			{
-				// Failures here are passed to HandleException rather than rethrown.
-				ExceptionHelp.HandleException(this, "CreateDefaultInstance", e);
+				ExceptionHelp.ReThrowException(this, "CreateDefaultInstance", e);
 			}
 			catch (Exception e)
 			{

@@ -463,8 +463,8 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
             }
             catch (GeneralException e)
             {
-                // Controller errors are handled here rather than rethrown as in CreateInstance.
-                ExceptionHelp.HandleException(this, "CreateDefaultInstance", e);
+                // Controller errors are rethrown as they are, as in CreateInstance.
+                ExceptionHelp.ReThrowException(this, "CreateDefaultInstance", e);
             }
             catch (Exception e)
             {

@@ -128,6 +128,7 @@ namespace DRAVEVIO.Robotics.Dcl
 						type.Remove(instance);
 						break;
 					case "CreateDefaultInstance2":
+						Get(url, "ValidateInstanceAdd", value, out result);
 						type.Add(new Dictionary<string, string> { { "Name", Argument(value, "Instance") } });
 						break;
 					case "Reset1":

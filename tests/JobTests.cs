@@ -118,9 +118,12 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg.Tests
 					cfg.ValidateInstanceAdd(bus, "tmp0");
 					Assert.Throws<GeneralException>(() => cfg.ValidateInstanceDelete(bus, "tmp0"));
 					cfg.ValidateInstanceDelete(bus, "tmp1");
+					cfg.CreateDefaultInstance(bus, "CanBus");
+					Assert.Throws<GeneralException>(() => cfg.CreateDefaultInstance(bus, "CanBus"));
 					using (CfgType type = new CfgType(Ctrl.Type(cfg, CfgDomainType.EIO, "BUS")))
 					{
-						Assert.Equal(new[] { "DNBus", "PBBus", "VirtualBus", "tmp1" }, Names(type.Instances));
+						Assert.Throws<GeneralException>(() => type.CreateDefaultInstance("tmp1"));
+						Assert.Equal(new[] { "DNBus", "PBBus", "VirtualBus", "tmp1", "CanBus" }, Names(type.Instances));
 					}
 				}
 				finally
