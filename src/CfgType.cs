@@ -482,7 +482,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
             catch (GeneralException e)
             {
                 // Conver the other way if fail.
-                string valueToTry = string.Empty;
+                string valueToTry = PropValue;
                 switch (PropValue)
                 {
 
