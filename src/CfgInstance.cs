@@ -140,13 +140,13 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
             throw new DRAVEVIO.Robotics.InternalException("Shouldn't be here", "GetTypeParam", "Dcl.cfg/CfgInstance.cs");
         }
         /// <summary>
-        /// The cached predefined values are dropped when another client's mastership request
+        /// The cached predefined values are dropped when another client's RAPID mastership request
         /// arrives, since that client may change the system under us.
         /// </summary>
         void Controller_MasterShipOtherClient(object sender, Controller.MastershipPrivilegesArgs mp) {
             try {
                 //Assume that what we read from the controller is cleared if somebody else changes the system.
-                if (((mp.Privileges | MastershipType.Rapid) > 0)
+                if (((mp.Privileges & MastershipType.Rapid) > 0)
                     && (mp.RequestType == true))
                      lock (_cashParameterValues) {
                         _cashParameterValues.Clear();
@@ -444,7 +444,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
                                 // The match must cover the whole string; for example "-12" passes,
                                 // while "12a" fails because the match is only "12".
                                 Match r = Regex.Match(value, @"-{0,1}[0-9]+");
-                                res = (r.Value == value);
+                                res = (r.Success && r.Value == value);
                                 break;
                             case CfgParameterInfo.ValuesType.Float:
                                 NumberFormatInfo ni = (new CultureInfo("en-US", false)).NumberFormat;
@@ -484,14 +484,14 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
                                     }
 
                                     Match m = Regex.Match(value, @"[a-zA-Z]+\w*");
-                                    res = (m.Value == value);
+                                    res = (m.Success && m.Value == value);
                                 }
                                 break;
                             case CfgParameterInfo.ValuesType.String:
                                 // Plain strings pass if they are empty, if every character is in
                                 // the allowed set, or if they have the form of four dotted groups
                                 // of one to three digits.
-                                if (Regex.IsMatch(value, "^[a-zA-Z0-9%\\s/\\\\\\\\,-_:@*%$<>]+$")
+                                if (Regex.IsMatch(value, "^[a-zA-Z0-9%\\s/\\\\\\\\,\\-_:@*%$<>]+$")
                                    || Regex.IsMatch(value, "^[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}$")
                                    || (value == string.Empty)) {
                                     res = true;
@@ -549,9 +549,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
                         try {
                             string data;
                             _cfgHelper.ReadData(_instanceInfo.Url + "/" + param.Name,out data);
-                            // Hashtable.Add throws on a duplicate key, so calling this twice
-                            // without clearing _cashData fails on the first parameter read again.
-                            _cashData.Add(param,data);
+                            _cashData[param] = data;
                         }
                         //ignore errors at this stage, the restore function will not do much in any case
                         catch(GeneralException ge) {
@@ -575,9 +573,12 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
                     foreach (CfgParameterInfo param in _cashData.Keys) {
                         _cfgHelper.WriteData(instanceURL + "/" + param.Name, (string)_cashData[param]);
                         //follow the instance if its name was restored
-                        if (param.Name == "Name" && _instanceInfo.Name != (string)_cashData[param]) {
+                        if ((param.Name == "Name" || param.Name == "name") && _instanceInfo.Name != (string)_cashData[param]) {
                             instanceURL = instanceURL.Substring(0, instanceURL.LastIndexOf("/") + 1);
                             instanceURL = instanceURL + (string)_cashData[param];
+                            _instanceInfo._name = (string)_cashData[param];
+                            _instanceInfo._url = instanceURL;
+                            this.Url = instanceURL;
                         }
                     }
                 }
