@@ -149,6 +149,10 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
             }
             catch (Exception e)
             {
+                if (returReader != null)
+                {
+                    returReader.Close();
+                }
                 ExceptionHelp.GenerateException("CfgRulesXmlReader.cs", "GetReader", e);
             }
             return returReader;

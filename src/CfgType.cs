@@ -351,12 +351,13 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
                                     }
                                 }
                                 // Later rule files are searched only when this one lacked the
-                                // type, and the earlier reader is replaced without being closed;
-                                // only the last reader is closed in finally.
+                                // type, and then this reader is closed here; the last reader is
+                                // closed in finally.
                                 if (found)
                                 {
                                     break;
                                 }
+                                reader.Close();
                             }
                         }
                         // Create and fill in parameter information
