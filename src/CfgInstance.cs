@@ -429,7 +429,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
                 if (paramInfo.ValueSupport == CfgParameterInfo.ValuesSupportType.Fixed) {
                     if (paramInfo.ValueType == CfgParameterInfo.ValuesType.Bool) {
                         value = value.ToUpper();
-                        res = (value == "0" || value == "1" || value.ToUpper() == "FALSE" || value.ToUpper() == "TRUE");
+                        res = (value == "0" || value == "1" || value == "FALSE" || value == "TRUE");
                     } else {
                         res = false;
                     }
@@ -438,7 +438,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
                         switch (paramInfo.ValueType) {
                             case CfgParameterInfo.ValuesType.Bool:
                                 value = value.ToUpper();
-                                res = (value == "0" || value == "1" || value.ToUpper() == "FALSE" || value.ToUpper() == "TRUE");
+                                res = (value == "0" || value == "1" || value == "FALSE" || value == "TRUE");
                                 break;
                             case CfgParameterInfo.ValuesType.Int:
                                 // The match must cover the whole string; for example "-12" passes,
@@ -450,7 +450,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
                                 NumberFormatInfo ni = (new CultureInfo("en-US", false)).NumberFormat;
                                 // Single.Parse throws on bad input, and the catch below turns that
                                 // into false; the parsed number itself is not used.
-                                Single i = Single.Parse(value, ni);
+                                Single.Parse(value, ni);
                                 res = true;
                                 break;
                             case CfgParameterInfo.ValuesType.StringFile:
@@ -474,8 +474,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
                                     bool bCOMApp_LocalPath = ((Info.TypeInfo.Name == "COM_APP") && (paramInfo.Name == "LocalPath"));
                                     //Adjust for COM_APP:LocalPath modulename:stop
                                     if (bCOMApp_LocalPath) {
-                                        string temp = value;
-                                        if (temp.Trim().EndsWith(":")) {
+                                        if (value.Trim().EndsWith(":")) {
                                             // For COM_APP LocalPath a trailing ":" is removed
                                             // before the name check, so "module:" is checked as
                                             // "module".
@@ -555,7 +554,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
                         catch(GeneralException ge) {
                             //if this is an error with a parameter that just isn't present for this type
                             //accept and go on!
-                            if(unchecked((int)0xC004A405) != ge.HResult)
+                            if((int)ReturnCodeRobAPI.ParameterNotPresent != ge.HResult)
                                 ExceptionHelp.ReThrowException(this,"CashData",ge);
                         }
                     }
