@@ -215,7 +215,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 		{
 			try
 			{				
-				_cfgHelper.Reset((CfgDomainType)Info.Type);
+				_cfgHelper.Reset(Info.Type);
 			}
 		  catch(GeneralException except)
 		  {
@@ -278,7 +278,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 		{
 			try
 			{								
-				_cfgHelper.SaveAs((CfgDomainType)Info.Type,fileName);
+				_cfgHelper.SaveAs(Info.Type,fileName);
 				
 			}
 		  catch(GeneralException except)

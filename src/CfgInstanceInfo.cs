@@ -36,7 +36,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 				}
 				// A type not found in the rule files still yields a type info carrying only the
 				// domain and name.
-				return new CfgTypeInfo(infoDomain, typeName);;
+				return new CfgTypeInfo(infoDomain, typeName);
 			}
 			catch(Exception e)
 			{

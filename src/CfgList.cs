@@ -39,8 +39,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 					// Strip the wildcard to get all devices.
 					const string delimitor = "/*_DEVICE";
 					int startIndex = listUrl.IndexOf(delimitor);
-					string tmpstr = listUrl.Remove(startIndex,delimitor.Length);
-					listUrl = tmpstr;
+					listUrl = listUrl.Remove(startIndex,delimitor.Length);
 					replaceDevice = true;
 				}
 				string subUrl = (string)_values[1];			
@@ -77,8 +76,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 										oBrowser.GetChildren(deviceUrl, out objList);
 										for(int i=0; i < objList.Length;i++)
 										{
-											string tmpVal = objList[i].Name;
-											retValues.Add(new CfgValueInfo(tmpVal));									
+											retValues.Add(new CfgValueInfo(objList[i].Name));									
 										}
 									}
 								}
