@@ -370,7 +370,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 
 		// Used to handle the CFG changed event
 		internal string _url;
-		private List<StorageDeviceInfo> li;
+		private List<StorageDeviceInfo> _storageDevices;
 		public event EventHandler _changed;
 		private DataSubscription _cfgSubscription;
 		private object _lockCFGChangeEvent;
@@ -443,14 +443,13 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 
 				using (Controller Controllerobj = new Controller())
 				{
-					li = Controllerobj.GetStorageDevices();
+					_storageDevices = Controllerobj.GetStorageDevices();
 
 					// Only the first storage device of type Parameters is used. If there is none,
 					// _paramName stays empty and the USB staging paths become "ctrl:/temp/...".
-					foreach (StorageDeviceInfo s in li)
+					foreach (StorageDeviceInfo s in _storageDevices)
 					{
-						StorageDeviceType storageType = s.Type;
-						if (storageType == StorageDeviceType.Parameters)
+						if (s.Type == StorageDeviceType.Parameters)
 						{
 							this._paramName = s.Name.ToString();
 							break;
